@@ -10,7 +10,7 @@ namespace DORRAVEL.Logger
 {
     /// <summary>
     /// Writes through the static Serilog.Log.Logger, so only one instance can be active at a time,
-    /// and Close flushes whatever is registered there.
+    /// and Close flushes and disposes this instance's own logger.
     /// </summary>
     public class DORRAVELSeriLogger : ILogger
     {
@@ -94,8 +94,16 @@ namespace DORRAVEL.Logger
 
         public void Close()
         {
-            // Flushes the async sink and resets the global Serilog logger.
-            Serilog.Log.CloseAndFlush();
+            // Flushes this instance's async sink; the global Serilog logger is reset only while it is
+            // still this instance's.
+            if (Serilog.Log.Logger == seriLogger)
+            {
+                Serilog.Log.CloseAndFlush();
+            }
+            else
+            {
+                seriLogger?.Dispose();
+            }
         }
 
         public void Start()
@@ -113,6 +121,8 @@ namespace DORRAVEL.Logger
         #region LoggerConfiguration
 
         private string BaseLogsFolderPath { get; }
+
+        private Serilog.Core.Logger seriLogger;
 
         private void RegisterSeriLogger()
         {
@@ -138,8 +148,11 @@ namespace DORRAVEL.Logger
                                        null,
                                        null));
 
-            // A subclass override that returns null makes startup fail.
-            Serilog.Log.Logger = (AddCustomConfiguration(loggerConfiguration, MinimumLoggingLevel) ?? throw new InvalidOperationException("Tried setting configuration to null, Null Configuration cannot be passed")).CreateLogger();
+            // A subclass override that returns null makes startup fail. The replaced global logger
+            // is disposed, which writes its buffered lines and releases its file.
+            var previousLogger = Serilog.Log.Logger;
+            Serilog.Log.Logger = seriLogger = (AddCustomConfiguration(loggerConfiguration, MinimumLoggingLevel) ?? throw new InvalidOperationException("Tried setting configuration to null, Null Configuration cannot be passed")).CreateLogger();
+            (previousLogger as IDisposable)?.Dispose();
 
 
 
@@ -269,6 +282,8 @@ namespace DORRAVEL.Logger
                     finalContentList.Add("*************************************************************************************");
                     finalContentList.Add("Received Exception while reading Content: " + ex.Message);
                     finalContentList.Add("*************************************************************************************");
+                    // The three error lines are not counted as log lines either.
+                    currentIndex += 3;
 
                 }
             }

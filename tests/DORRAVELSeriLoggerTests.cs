@@ -105,6 +105,26 @@ namespace DORRAVEL.Logger.Tests
         }
 
         [Fact]
+        public void Start_DisposesReplacedLoggerAndClosingItKeepsNewOneWriting()
+        {
+            var first = new DORRAVELSeriLogger(folder, LogLevel.Trace);
+            first.Start();
+            first.Log("unregistered");
+            DORRAVELLogger.RegisterLogger(new DORRAVELSeriLogger(Path.Combine(folder, "second"), LogLevel.Trace));
+            // Starting the second logger released the first one's file, with its line written.
+            using (var reader = new StreamReader(new FileStream(TodaysFile, FileMode.Open, FileAccess.Read, FileShare.None)))
+            {
+                Assert.EndsWith(": unregistered", reader.ReadToEnd().TrimEnd());
+            }
+
+            // Closing the replaced second logger must not stop the first one.
+            DORRAVELLogger.RegisterLogger(first);
+            DORRAVELLogger.Log("registered");
+            DORRAVELLogger.CloseLogger();
+            Assert.EndsWith(": registered", first.GetLatestLoggedData(1));
+        }
+
+        [Fact]
         public void AddCustomConfiguration_IsAppliedToWrittenLines()
         {
             DORRAVELLogger.RegisterLogger(new SourceContextLogger(folder));
