@@ -17,7 +17,7 @@ namespace DORRAVEL.Logger
         /// <summary>
         /// Defaults to 200 * 1024 = 204800 bytes per file and keeps 10 files.
         /// </summary>
-        public DORRAVELSeriLogger(string baseLogsFolderPath, LogLevel minimumLoggingLevel):this(baseLogsFolderPath,minimumLoggingLevel,minimumFileSizeLimitBytes,minimumRetainedFileCount)
+        public DORRAVELSeriLogger(string baseLogsFolderPath, LogLevel minimumLoggingLevel):this(baseLogsFolderPath,minimumLoggingLevel,defaultFileSizeLimitBytes,defaultRetainedFileCount)
         {
             
         }
@@ -318,7 +318,7 @@ namespace DORRAVEL.Logger
         private static readonly string FileName = "LogFile";
         private static readonly string textExtension = "txt";
         private static readonly string OutputFormat = "{Timestamp:HH:mm:ss} [{Level}] [{SourceContext}] {Message}{NewLine}{Exception}";
-        private static readonly int minimumFileSizeLimitBytes = 200 * 1024;//200kb
+        private static readonly int defaultFileSizeLimitBytes = 200 * 1024;//200kb
         private readonly int FileSizeLimitBytes;
         private readonly int FileRetainCount;
 
@@ -329,7 +329,7 @@ namespace DORRAVEL.Logger
         private static readonly bool logFileSharing = false;
         private static readonly bool rollOnFileSizeLimit = true;
         private static readonly RollingInterval rollingInterval = RollingInterval.Day;
-        private static readonly int minimumRetainedFileCount = 10;
+        private static readonly int defaultRetainedFileCount = 10;
 
         private readonly  LogLevel MinimumLoggingLevel;
 
