@@ -255,8 +255,8 @@ namespace DORRAVEL.Logger
                 return Array.Empty<string>();
             }
 
-            var currentIndex = 0;
-            var fileNeededToRetrieve = totalLinesToBeRetrieved;
+            var nonLogLineCount = 0;
+            var linesNeededToRetrieve = totalLinesToBeRetrieved;
             // Extra capacity leaves room for the per-file header lines.
             var finalContentList = new List<string>(totalLinesToBeRetrieved + 10);
 
@@ -266,13 +266,13 @@ namespace DORRAVEL.Logger
                 {
                     finalContentList.Add("*********************" + Path.GetFileNameWithoutExtension(currentFile) +
                                          "*********************");
-                    currentIndex++;
-                    finalContentList.AddRange(GetFileContent(currentFile).Reverse().Take(fileNeededToRetrieve));
+                    nonLogLineCount++;
+                    finalContentList.AddRange(GetFileContent(currentFile).Reverse().Take(linesNeededToRetrieve));
                 
                     // Header lines are not counted. For example, with 50 requested, header 1 and
                     // 30 lines leave 50 - (31 - 1) = 20 still needed.
-                    fileNeededToRetrieve = totalLinesToBeRetrieved - (finalContentList.Count - currentIndex);
-                    if (fileNeededToRetrieve <= 0)
+                    linesNeededToRetrieve = totalLinesToBeRetrieved - (finalContentList.Count - nonLogLineCount);
+                    if (linesNeededToRetrieve <= 0)
                     {
                         break;
                     }
@@ -283,7 +283,7 @@ namespace DORRAVEL.Logger
                     finalContentList.Add("Received Exception while reading Content: " + ex.Message);
                     finalContentList.Add("*************************************************************************************");
                     // The three error lines are not counted as log lines either.
-                    currentIndex += 3;
+                    nonLogLineCount += 3;
 
                 }
             }
