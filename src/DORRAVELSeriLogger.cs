@@ -258,7 +258,7 @@ namespace DORRAVEL.Logger
             var nonLogLineCount = 0;
             var linesNeededToRetrieve = totalLinesToBeRetrieved;
             // Extra capacity leaves room for the per-file header lines.
-            var finalContentList = new List<string>(totalLinesToBeRetrieved + 10);
+            var finalContentList = new List<string>(totalLinesToBeRetrieved + defaultRetainedFileCount);
 
             foreach (var currentFile in allFiles)
             {
