@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using Serilog;
 using SeriLogEvent = Serilog.Events;
-using SeriLogConfiguration = Serilog.Configuration;
 
 namespace DORRAVEL.Logger
 {
